@@ -18,10 +18,28 @@ namespace MonitorCommon {
         /// Concurrent because tips are enqueued from the monitor and file-watcher threads.
         /// </summary>
         protected ConcurrentQueue<Action<NotifyIcon>> Notifications = new ConcurrentQueue<Action<NotifyIcon>>();
+        /// <summary>
+        /// Takes one queued tip at a time on the UI thread that made the tray icon, NotificationTimeout
+        /// apart, so one tip is not hidden by the next.
+        /// </summary>
+        private readonly Timer _notificationTimer;
 
         public ActOneTrayIcon(string title) {
             Title = title;
             _disposed = false;
+            _notificationTimer = new Timer {Interval = Properties.Settings.Default.NotificationTimeout};
+            _notificationTimer.Tick += ShowNextNotification;
+            _notificationTimer.Start();
+        }
+
+        /// <summary>
+        /// Runs the oldest queued tip on the icon, once the subclass has made it.
+        /// </summary>
+        private void ShowNextNotification(object sender, EventArgs e) {
+            Action<NotifyIcon> action;
+            if (TrayIcon != null && Notifications.TryDequeue(out action)) {
+                action(TrayIcon);
+            }
         }
 
         public void ScheduleNotification(Action<NotifyIcon> action){
@@ -45,6 +63,9 @@ namespace MonitorCommon {
             if (_disposed)
                 return;
 
+            if (disposing) {
+                _notificationTimer.Dispose();
+            }
             if (disposing && TrayIcon != null) {
                 TrayIcon.Visible = false;
                 TrayIcon.Dispose();

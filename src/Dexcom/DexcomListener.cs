@@ -11,7 +11,7 @@ namespace MonitorCommon.Dexcom {
     /// the connected flag flips.
     /// </summary>
     public class DexcomListener{
-        private static readonly ILog Log = LogManager.GetLogger(typeof(Monitor.Monitor));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(DexcomListener));
 
         public delegate void OnDevice(bool attached);
 

@@ -1,0 +1,11 @@
+using System.Xml;
+
+namespace MonitorCommon.Xml {
+    /// <summary>
+    /// A patient's AppData file.
+    /// </summary>
+    public class PatientAppData : PatientDocument {
+        public PatientAppData(XmlDocument document) : base(document) {
+        }
+    }
+}
