@@ -158,8 +158,10 @@ namespace MonitorCommon.Dexcom {
 
         /// <summary>
         /// Returns null when the key, the value or the file is absent. Any registry error is logged
-        /// and also gives null.
+        /// and also gives null. Synchronized on the type, since Mono's registry can miss a key that
+        /// two threads open at once, as the device monitor and the file watcher do.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static string GetDexcomPath() {
             try {
                 using (var regKey = Registry.LocalMachine.OpenSubKey(DEXCOM_LOCATION_KEY)) {
