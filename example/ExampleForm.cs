@@ -10,7 +10,7 @@ namespace MonitorExample {
     public class ExampleForm : ActOneForm {
         public ExampleForm() {
             Dashboard = new ExampleDashboard();
-            TrayIcon = new ExampleTrayIcon(this);
+            TrayIcon = new ExampleTrayIcon(this, Dashboard);
             Singleton = this;
             CreateHandle();
             Monitor.OnDeviceStatusChange += attached => BeginInvoke(new Action(() => TrayIcon.SetState(Monitor.MonitorState())));
