@@ -31,7 +31,8 @@ namespace MonitorCommon.Tests {
         public void ShowNotifications_GivesOnlyFilesUpdatedSinceLastCall() {
             var thread = Thread.CurrentThread.ManagedThreadId;
             _studio.Form.ShowNotifications();
-            Thread.Sleep(1100);
+            // File times come from the kernel's coarser clock.
+            Thread.Sleep(100);
             _studio.WritePatient("shown");
             int before;
             lock (_studio.Form.Produced) {
