@@ -26,8 +26,10 @@ namespace MonitorCommon {
             const int WM_QUERYENDSESSION = 0x0011;
 
             // On a session-end query the application exits, and answering 1 lets the session end.
+            // The dashboard then closes for real, so its closing handler does not cancel the exit.
             if (m.Msg == WM_QUERYENDSESSION) {
                 Log.Debug("Query session ending. Shutdown application.");
+                IsPreventDispose = false;
                 Application.Exit();
                 m.Result = new IntPtr(1);
             } else {

@@ -95,7 +95,7 @@ namespace MonitorCommon {
             }
         }
 
-        public abstract void Dispose(bool disposed);
+        protected abstract override void Dispose(bool disposed);
 
         private static void _showBalloonTip(string message, ToolTipIcon type) {
             if (Singleton != null) {

@@ -27,8 +27,8 @@ namespace MonitorCommon.Dexcom {
         protected static readonly string DEXCOM_LOCATION_PROPERTY = "34482E9BE3C0B6140A4335099A8F0B4E";
 
         /// <summary>
-        /// Returns false when the studio already runs, when starting throws, or when the new
-        /// process has already exited.
+        /// Returns false when the studio already runs, when starting throws or gives no process, or
+        /// when the new process has already exited.
         /// </summary>
         public static bool StartDexcom() {
             Log.Info("Starting Dexcom ...");
@@ -43,6 +43,7 @@ namespace MonitorCommon.Dexcom {
                 using (var process = Process.Start(path)) {
                     if (process == null){
                         Log.Error("Can't start process by location '" + path + "'");
+                        return false;
                     } else
                     if (process.HasExited){
                         Log.Error("Dexcom process exited");

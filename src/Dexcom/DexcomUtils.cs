@@ -104,8 +104,8 @@ namespace MonitorCommon.Dexcom {
         public static PatientFile GetPatientFile(string id) {
             var contextFile = new FileInfo(Path.Combine(GetPatientDataFolder().FullName, id + ".Patient.Context.xml"));
             var appDataFile = new FileInfo(Path.Combine(GetPatientDataFolder().FullName, id + ".Patient.AppData.xml"));
-            // Read before the existence check. This is last access time, not write time.
-            var lastdate = appDataFile.LastAccessTimeUtc;
+            // Read before the existence check. This is write time, as GetPatientFiles takes it.
+            var lastdate = appDataFile.LastWriteTimeUtc;
 
             if (!contextFile.Exists || !appDataFile.Exists) {
                 Log.Warn("File not found. Context exist: " + contextFile.Exists + ", data exist: " + appDataFile.Exists);
@@ -127,15 +127,15 @@ namespace MonitorCommon.Dexcom {
 
             Log.Debug("Start load files from FileSystem. Path: " + dataFolder.FullName);
 
-            // Each context file is paired with an AppData file by replacing every "Context" in its
-            // full path. Contexts without an AppData file are skipped. Example:
+            // Each context file is paired with an AppData file in the same folder by replacing every
+            // "Context" in its name. Contexts without an AppData file are skipped. Example:
             // "42.Patient.Context.xml" pairs with "42.Patient.AppData.xml" and gives Id "42".
             var files = dataFolder.EnumerateFiles("*.Patient.Context.xml");
             var dataFiles = files.Select(context => new
                                                          {
                                                              context,
                                                              dataFile =
-                                                         new FileInfo(context.FullName.Replace("Context", "AppData"))
+                                                         new FileInfo(Path.Combine(context.DirectoryName, context.Name.Replace("Context", "AppData")))
                                                          })
                                 .Where(arg => arg.dataFile.Exists)
                                 .Select(arg => new PatientFile()
@@ -179,7 +179,8 @@ namespace MonitorCommon.Dexcom {
 
         /// <summary>
         /// Packs each element's marshaled layout back to back, so the output is Marshal.SizeOf(T) *
-        /// Length bytes. Example: three 8-byte structs give 24 bytes. Null input gives null.
+        /// Length bytes. Example: three 8-byte structs give 24 bytes. Null input gives null. What an
+        /// element allocated for its fields is freed before the next one and at the end.
         /// </summary>
         public static byte[] ConvertArrayToBytes<T>(T[] array) {
             byte[] outputBytes = null;
@@ -200,12 +201,15 @@ namespace MonitorCommon.Dexcom {
 
                         for (int i = 0; i < array.Length; i++) {
                             // Copy each managed structure to the allocated pointer memory space
-                            Marshal.StructureToPtr(array[i], outputPtr, false);
+                            Marshal.StructureToPtr(array[i], outputPtr, i > 0);
 
                             // copy from the pointer into the byte array
                             Marshal.Copy(outputPtr, outputBytes, outputOffset, objSize);
 
                             outputOffset += objSize;
+                        }
+                        if (array.Length > 0) {
+                            Marshal.DestroyStructure(outputPtr, typeof(T));
                         }
                     }
                 }

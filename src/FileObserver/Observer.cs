@@ -16,6 +16,8 @@ namespace MonitorCommon.FileObserver {
 
         private readonly Queue _queue;
 
+        private FileSystemWatcher _watcher;
+
         private Observer() {
             _queue = Queue.Instance;
                      
@@ -32,10 +34,13 @@ namespace MonitorCommon.FileObserver {
 
         /// <summary>
         /// Watches only AppData files, so changes to context files raise nothing. Throws if the
-        /// patient data folder cannot be found.
+        /// patient data folder cannot be found. A second call disposes the watcher of the first.
         /// </summary>
         public void Start() {
             Log.Info("Start watching...");
+            if (_watcher != null) {
+                _watcher.Dispose();
+            }
             var watcher = new FileSystemWatcher(DexcomUtils.GetPatientDataFolder().FullName) {
                 Filter = "*.Patient.AppData.xml"
             };
@@ -46,6 +51,7 @@ namespace MonitorCommon.FileObserver {
             watcher.Created += FileChanged;
             watcher.Changed += FileChanged;
             watcher.Deleted += FileChanged;
+            _watcher = watcher;
           
         }
 

@@ -54,6 +54,10 @@ namespace MonitorCommon.Tests {
             var listed = DexcomUtils.GetPatientFiles().Single(file => file.Id == "p9");
             Assert.Equal(Path.Combine(_studio.PatientFolder, "p9.Patient.AppData.xml"), listed.DataFile.FullName);
             Assert.Equal("p9", DexcomUtils.GetPatientFile("p9").Id);
+            var written = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(listed.DataFile.FullName, written);
+            File.SetLastAccessTimeUtc(listed.DataFile.FullName, written.AddDays(1));
+            Assert.Equal(written, DexcomUtils.GetPatientFile("p9").DataLastUpdate);
 
             var appData = DexcomUtils.GetAppData("p9", true);
             var context = DexcomUtils.GetPatientContext("p9", true);

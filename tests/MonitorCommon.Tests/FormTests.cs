@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -55,6 +56,13 @@ namespace MonitorCommon.Tests {
             dashboard.IsPreventDispose = false;
             dashboard.Close();
             Assert.True(dashboard.IsDisposed);
+        }
+
+        [Fact]
+        public void FormDisposedAsComponent_DisposesItsTrayIcon() {
+            var form = new TestForm();
+            ((IDisposable)form).Dispose();
+            Assert.False(form.TestTrayIcon.Icon.Visible);
         }
 
         [Fact]

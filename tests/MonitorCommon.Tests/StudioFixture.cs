@@ -71,7 +71,7 @@ namespace MonitorCommon.Tests {
         }
 
         public void Dispose() {
-            Form.Dispose(true);
+            Form.Dispose();
             KillStudio();
         }
     }

@@ -28,6 +28,10 @@ namespace MonitorCommon.Tests {
             get { return (TestDashboard)Dashboard; }
         }
 
+        public TestTrayIcon TestTrayIcon {
+            get { return (TestTrayIcon)TrayIcon; }
+        }
+
         public bool WasProduced(string id) {
             lock (Produced) {
                 return Produced.Exists(pair => pair.Key == id);
@@ -40,7 +44,7 @@ namespace MonitorCommon.Tests {
             }
         }
 
-        public override void Dispose(bool disposed) {
+        protected override void Dispose(bool disposed) {
             TrayIcon.Dispose();
         }
     }
