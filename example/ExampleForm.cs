@@ -20,7 +20,7 @@ namespace MonitorExample {
             ShowBalloonTip("Patient " + patientFile.Id + " updated at " + patientFile.DataLastUpdate.ToLocalTime(), ToolTipIcon.Info);
         }
 
-        protected override void Dispose(bool disposed) {
+        protected override void Dispose(bool disposing) {
             TrayIcon.Dispose();
             Dashboard.IsPreventDispose = false;
             Dashboard.Close();

@@ -95,7 +95,7 @@ namespace MonitorCommon {
             }
         }
 
-        protected abstract override void Dispose(bool disposed);
+        protected abstract override void Dispose(bool disposing);
 
         private static void _showBalloonTip(string message, ToolTipIcon type) {
             if (Singleton != null) {

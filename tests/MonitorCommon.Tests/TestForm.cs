@@ -44,7 +44,7 @@ namespace MonitorCommon.Tests {
             }
         }
 
-        protected override void Dispose(bool disposed) {
+        protected override void Dispose(bool disposing) {
             TrayIcon.Dispose();
         }
     }
