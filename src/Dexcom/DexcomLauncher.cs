@@ -61,8 +61,7 @@ namespace MonitorCommon.Dexcom {
         /// Any local process with this name counts, whoever started it.
         /// </summary>
         public static bool IsStarted() {
-            var processesByName = Process.GetProcessesByName(DEXCOM_PROCESS_NAME);
-            return processesByName.Length > 0;
+            return Process.GetProcessesByName(DEXCOM_PROCESS_NAME).Length > 0;
         }
 
         /// <summary>
@@ -131,8 +130,7 @@ namespace MonitorCommon.Dexcom {
                 var configFileMap = new ExeConfigurationFileMap();
                 // The config file is the executable path plus ".config".
                 configFileMap.ExeConfigFilename = GetDexcomPath() + ".config";
-                var config = ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
-                return config;
+                return ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
             } catch (Exception e) {
                 Log.Error("Can't get dexcom configuration", e);
             }
@@ -190,11 +188,7 @@ namespace MonitorCommon.Dexcom {
         /// </summary>
         public static bool CheckDexcomStudioIsInstalled(){
             try{
-                bool found = GetDexcomPath() != null;
-                if (!found) {
-                    return false;
-                }
-                return true;
+                return GetDexcomPath() != null;
             }catch(Exception e){
                 Log.Error("", e);
                 return false;
